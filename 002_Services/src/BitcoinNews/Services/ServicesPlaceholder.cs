@@ -1,0 +1,9 @@
+namespace BitcoinNews.Services;
+
+/// <summary>
+/// Declares no members, so it carries no state or behaviour.
+/// </summary>
+public class ServicesPlaceholder
+{
+
+}
