@@ -15,7 +15,6 @@ using System.Web;
 
 
 using System.Text;
-using BitcoinNews.Areas.Admin.Controllers.Admin;
 using PdfSharpCore.Pdf;
 using PdfSharpCore.Drawing;
 

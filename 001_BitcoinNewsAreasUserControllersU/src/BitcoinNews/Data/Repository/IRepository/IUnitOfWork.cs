@@ -1,0 +1,6 @@
+namespace BitcoinNews.Data.Repository.IRepository;
+
+public interface IUnitOfWork
+{
+    INewsRepository News { get; }
+}

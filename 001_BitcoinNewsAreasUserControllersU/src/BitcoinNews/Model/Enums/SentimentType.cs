@@ -1,0 +1,8 @@
+namespace BitcoinNews.Model.Enums;
+
+public enum SentimentType
+{
+    Positive,
+    Negative,
+    Neutral
+}

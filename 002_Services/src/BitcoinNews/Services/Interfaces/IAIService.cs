@@ -1,0 +1,7 @@
+namespace BitcoinNews.Services.Interfaces;
+
+public interface IAIService
+{
+    Task<string> AskQuestionAsync(string question);
+    Task<string> AnalyzeNewsAsync(List<string> titles);
+}

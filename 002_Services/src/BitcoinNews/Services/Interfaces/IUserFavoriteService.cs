@@ -1,0 +1,6 @@
+namespace BitcoinNews.Services.Interfaces;
+
+public interface IUserFavoriteService
+{
+    Task<List<string>> GetFavoriteSymbolsAsync(int userId);
+}
