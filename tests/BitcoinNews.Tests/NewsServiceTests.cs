@@ -42,11 +42,9 @@ public class NewsServiceTests
     public async Task InvestmentAdviceNeedsAStrongScoreBeyondTheThreshold()
     {
         using var factory = new AppFactory();
-        factory.Seed(Item(1, score: 0.7m), Item(2, score: -0.8m), Item(3));
-
-        Assert.False(await WithNewsService(factory, async s => await s.ShouldSendInvestmentAdviceAsync(await s.GetNewsByIdAsync(1))));
-        Assert.True(await WithNewsService(factory, async s => await s.ShouldSendInvestmentAdviceAsync(await s.GetNewsByIdAsync(2))));
-        Assert.False(await WithNewsService(factory, async s => await s.ShouldSendInvestmentAdviceAsync(await s.GetNewsByIdAsync(3))));
+        Assert.False(await WithNewsService(factory, s => s.ShouldSendInvestmentAdviceAsync(Item(1, score: 0.7m))));
+        Assert.True(await WithNewsService(factory, s => s.ShouldSendInvestmentAdviceAsync(Item(1, score: -0.8m))));
+        Assert.False(await WithNewsService(factory, s => s.ShouldSendInvestmentAdviceAsync(Item(1))));
     }
 
     [Fact]

@@ -13,7 +13,7 @@ public class UserAreaTests
     [Fact]
     public async Task DashboardRedirectsToLoginWithoutSessionAndShowsTheUsersDataAfterLogin()
     {
-        using var factory = new AppFactory();
+        using var factory = new AppFactory { CoinListing = OutsideApiTests.Listing };
         var client = factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
         var redirect = await client.GetAsync("/User/Dashboard");
         Assert.Equal(HttpStatusCode.Redirect, redirect.StatusCode);
@@ -37,6 +37,7 @@ public class UserAreaTests
         Assert.Contains("BTC, ETH, SOL, ADA", page);
         Assert.Matches("<li>ETH .*\\s*<li>SOL .*\\s*<li>ADA ", page);
         Assert.DoesNotContain("XRP", page);
+        Assert.Contains("<td>Ethereum</td>", page);
     }
 
     [Fact]

@@ -24,7 +24,7 @@ namespace BitcoinNews.Services
             var apiKey = _config["OpenRouter:ApiKey"];
             var model = _config["OpenRouter:Model"];
             var referer = "https://app-portal.example";
-            var endpoint = "https://openrouter.ai/api/v1/chat/completions";
+            var endpoint = _config["OpenRouter:Endpoint"] ?? "https://openrouter.ai/api/v1/chat/completions";
 
             // The request holds a single user message with no system prompt; the model name comes
             // from configuration.
