@@ -130,6 +130,14 @@ namespace BitcoinNews.Areas.User.Controllers.User
                 {
                     foreach (var comment in model.Comments)
                     {
+                        // A comment that would pass the page's bottom margin starts a new page.
+                        if (y > page.Height.Point - 40)
+                        {
+                            gfx.Dispose();
+                            page = document.AddPage();
+                            gfx = XGraphics.FromPdfPage(page);
+                            y = 40;
+                        }
                         gfx.DrawString($"- {comment}", new XFont("Arial", 11), XBrushes.Black, 50, y);
                         y += 18;
                     }

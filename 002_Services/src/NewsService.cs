@@ -96,17 +96,17 @@ public class NewsService : INewsService
                 .GetNewsInDateRangeAsync(from, to);
 
             var sentiments = newsList
-                .Where(n => n.SentimentAnalysis != null)
+                .Where(n => n.SentimentAnalysis != null && n.PriceChangePercent.HasValue)
                 .Select(n => n.SentimentAnalysis.Score)
                 .ToList();
 
             var priceChanges = newsList
-                .Where(n => n.PriceChangePercent.HasValue)
+                .Where(n => n.SentimentAnalysis != null && n.PriceChangePercent.HasValue)
                 .Select(n => n.PriceChangePercent.Value)
                 .ToList();
 
-            // The loop indexes both lists by position, so they must be the same length; an empty
-            // range also gives 0.
+            // Both lists keep only news that have both values, so position i is the same article
+            // in each; a range without such news gives 0.
             if (sentiments.Count != priceChanges.Count || sentiments.Count == 0)
                 return 0;
 

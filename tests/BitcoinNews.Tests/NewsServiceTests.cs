@@ -48,11 +48,13 @@ public class NewsServiceTests
     }
 
     [Fact]
-    public async Task CorrelationOverTheDateRangeIsOneOnAPerfectLineAndZeroOnAConstantSeries()
+    public async Task CorrelationOverTheDateRangePairsEachArticlesValuesAndIsZeroOnAConstantSeries()
     {
         using var factory = new AppFactory();
         // Days 1 to 3 lie on a line and both ends are included; day 5 lies outside the range.
-        factory.Seed(Item(1, 1m, 0.1m), Item(2, 2m, 0.2m), Item(3, 3m, 0.3m), Item(5, 9m, -0.9m), Item(10, 1m, 0.5m), Item(11, 2m, 0.5m));
+        factory.Seed(Item(1, 1m, 0.1m), Item(2, 2m, 0.2m), Item(3, 3m, 0.3m), Item(5, 9m, -0.9m), Item(10, 1m, 0.5m), Item(11, 2m, 0.5m),
+            // Days 20 to 22 lie on a line; day 23 has only a sentiment and day 24 only a price change.
+            Item(20, 1m, 0.1m), Item(21, 2m, 0.2m), Item(22, 3m, 0.3m), Item(23, score: 0.9m), Item(24, 5m));
 
         using (var scope = factory.Services.CreateScope())
         {
@@ -61,5 +63,6 @@ public class NewsServiceTests
         }
         Assert.Equal(1m, Math.Round(await WithNewsService(factory, s => s.CalculateCorrelationAsync(new DateTime(2026, 3, 1), new DateTime(2026, 3, 3))), 6));
         Assert.Equal(0m, await WithNewsService(factory, s => s.CalculateCorrelationAsync(new DateTime(2026, 3, 10), new DateTime(2026, 3, 11))));
+        Assert.Equal(1m, Math.Round(await WithNewsService(factory, s => s.CalculateCorrelationAsync(new DateTime(2026, 3, 20), new DateTime(2026, 3, 24))), 6));
     }
 }
