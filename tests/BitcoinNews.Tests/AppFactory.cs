@@ -1,4 +1,5 @@
 using BitcoinNews.Data.Repository;
+using BitcoinNews.Services;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;

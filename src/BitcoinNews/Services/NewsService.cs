@@ -6,6 +6,8 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 
+namespace BitcoinNews.Services;
+
 /// <summary>
 /// Repository reads log and rethrow; the advice, correlation and GNews methods log and return
 /// false, 0 or an empty list instead of throwing.

@@ -2,6 +2,8 @@ using BitcoinNews.Model.ViewModel;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json.Linq;
 
+namespace BitcoinNews.Services;
+
 public class CoinMarketCapService : ICoinMarketCapService
 {
     private readonly HttpClient _httpClient;
