@@ -58,7 +58,7 @@ public class CoinMarketCapService : ICoinMarketCapService
 
             // One entry with a missing field throws inside the projection, and the catch below
             // then empties the whole result.
-            var result = data.Take(limit).Select(c => new TrendingCoinViewModel
+            return data.Take(limit).Select(c => new TrendingCoinViewModel
             {
                 Name = (string)c["name"],
                 Symbol = (string)c["symbol"],
@@ -66,8 +66,6 @@ public class CoinMarketCapService : ICoinMarketCapService
                 PercentChange24h = (decimal)c["quote"]["USD"]["percent_change_24h"],
                 ImageUrl = $"https://s2.coinmarketcap.com/static/img/coins/64x64/{(int)c["id"]}.png"
             }).ToList();
-
-            return result;
         }
         catch (Exception ex)
         {
